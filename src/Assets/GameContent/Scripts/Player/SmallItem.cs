@@ -1,0 +1,7 @@
+using Mirror;
+
+public class SmallItem : NetworkBehaviour
+{
+    public string IdentifierName;
+    public int durability;
+}
