@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace FMODUnity;
 
-public class StudioListener : MonoBehaviour { }
+public class StudioListener : MonoBehaviour;
 
 public struct EventReference
 {
