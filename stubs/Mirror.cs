@@ -95,14 +95,18 @@ public class NetworkManager : MonoBehaviour
 {
     public static NetworkManager singleton;
     public GameObject playerPrefab;
-    public bool autoCreatePlayer = true;
     public int numPlayers => NetworkServer.connections.Values.Count(c => c.identity != null);
 
     public Transform GetStartPosition() => FindFirstObjectByType<NetworkStartPosition>()?.transform;
 
+    public virtual void Awake()
+    {
+        if (!singleton) singleton = this;
+    }
+
     public void StartHost()
     {
-        (singleton, NetworkServer.active) = (this, true);
+        NetworkServer.active = true;
         NetworkServer.connections.Clear();
         NetworkServer.Connect();
         OnClientConnect();
@@ -129,7 +133,7 @@ public class NetworkManager : MonoBehaviour
 
     public virtual void OnClientConnect()
     {
-        if (autoCreatePlayer) OnServerAddPlayer(NetworkServer.connections[0]);
+        OnServerAddPlayer(NetworkServer.connections[0]);
     }
 
     public virtual void OnServerConnect(NetworkConnectionToClient conn) { }

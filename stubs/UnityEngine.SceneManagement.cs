@@ -6,7 +6,7 @@ namespace UnityEngine.SceneManagement;
 
 public static class SceneManager
 {
-    // The example builds each loaded scene's objects here, as the scene files would hold them.
+    // The example builds each loaded scene's objects here.
     public static Action<string> sceneLoaded;
 
     public static void LoadScene(string sceneName)

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The tests share the stand-ins' static scene and server: each starts from a clean one, in this one class.
+// The stand-ins' scene and server are static: each test starts from a clean one.
 public class JobTests
 {
     private readonly StringWriter log = new();
@@ -71,6 +71,7 @@ public class JobTests
     {
         Lobby();
         net.SetPlayerReady(host, true);
+        net.SetPlayerReady(host, true);
         net.SetPlayerReady(host, false);
         Logged("Waiting for: 0/2");
         net.SetPlayerReady(host, true);
@@ -101,6 +102,8 @@ public class JobTests
     {
         InGame();
         net.ReturnToPlayerHub();
+        net.SetPlayerReady(host, true);
+        Logged("1/2");
         Assert.Equal(new Vector3(1, 0, 0), client.identity.transform.position);
     }
 
@@ -126,6 +129,7 @@ public class JobTests
         net.DisconnectHost();
         Assert.Empty(log.ToString());
         Lobby();
+        NetworkServer.Connect();
         net.DisconnectHost();
         Assert.False(NetworkServer.active || client.isReady);
         Logged("Returning to main menu");
@@ -196,8 +200,10 @@ public class JobTests
         inventory.CmdAddItem(rock);
         Logged("ERROR: inventory prefabs cannot identify name from Rock");
         var item = Object.FindFirstObjectByType<SmallItem>().gameObject;
+        var twin = Object.Instantiate(item, default, default);
         inventory.CmdAddItem(item);
-        Assert.True(rock && !item && inventory.GetDurabilityOfFirstInventoryObject() == 3);
+        inventory.CmdAddItem(twin);
+        Assert.True(rock && twin && !item && inventory.GetDurabilityOfFirstInventoryObject() == 3);
         Assert.Equal(item.name, inventory.GetFirstGameObjectInInventory().name);
         for (var i = 0; i < 3; i++) inventory.inventory.Add(new GameObject(), 1);
         log.GetStringBuilder().Clear();

@@ -14,7 +14,7 @@ public class CustomNetworkManager : NetworkManager
 
     private string _currentLoadedScene;
 
-    private readonly List<NetworkConnection> readyPlayers = new();
+    private readonly HashSet<NetworkConnection> readyPlayers = new();
 
     private readonly Dictionary<uint, bool> clientSceneReadyStates = new();
 
@@ -22,8 +22,9 @@ public class CustomNetworkManager : NetworkManager
 
     public static CustomNetworkManager Instance { get; private set; }
 
-    private void Awake()
+    public override void Awake()
     {
+        base.Awake();
         _steamScript = GetComponent<SteamScript>();
         if (Instance == null)
         {
@@ -114,10 +115,10 @@ public class CustomNetworkManager : NetworkManager
     {
         if (conn != null && conn.isReady)
         {
-            Debug.Log($"Disconnecting client: {conn.identity.netId}...");
+            Debug.Log($"Disconnecting client: {conn.identity?.netId}...");
             conn.Disconnect();
             
-            if (conn.identity.isLocalPlayer)
+            if (conn.identity?.isLocalPlayer == true)
             {
                 _steamScript?.LeaveLobby();
             }
@@ -130,6 +131,7 @@ public class CustomNetworkManager : NetworkManager
     {
         base.OnServerSceneChanged(sceneName);
         clientSceneReadyStates.Clear();
+        readyPlayers.Clear();
 
         if (sceneName == lobbyScene)
         {
@@ -211,7 +213,6 @@ public class CustomNetworkManager : NetworkManager
         ServerChangeScene(lobbyScene);
     }
 
-    [Server]
     private void ReturnToMainMenu()
     {
         var localPlayerIdentity = NetworkClient.localPlayer;

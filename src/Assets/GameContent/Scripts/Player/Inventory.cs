@@ -30,7 +30,7 @@ public class Inventory : NetworkBehaviour
             var nullableItem = CompareWorldItemToPrefabs(smallItem);
             if (nullableItem)
             {
-                inventory.Add(nullableItem, smallItem.durability);
+                if (!inventory.TryAdd(nullableItem, smallItem.durability)) return;
                 NetworkServer.Destroy(worldItem);
                 Destroy(worldItem);
             }
