@@ -20,17 +20,17 @@ public class Inventory : NetworkBehaviour
     {
         if (inventory.Count >= maxInventorySlots)
         {
-            Debug.Log($"Inventory is full");
+            Debug.Log("Inventory is full");
             return;
         }
         
         var smallItem = worldItem.GetComponent<SmallItem>();
         if (smallItem != null)
         {
-            var nullableItem = CompareWorldItemToPrefabs(smallItem);
-            if (nullableItem)
+            var itemPrefab = CompareWorldItemToPrefabs(smallItem);
+            if (itemPrefab)
             {
-                if (!inventory.TryAdd(nullableItem, smallItem.durability)) return;
+                if (!inventory.TryAdd(itemPrefab, smallItem.durability)) return;
                 NetworkServer.Destroy(worldItem);
                 Destroy(worldItem);
             }
