@@ -1,7 +1,7 @@
 using Mirror;
 using UnityEngine;
 
-// One host session through the game's jobs, as Unity and the players would drive it.
+// One host session of the game, as Unity and the players would drive it.
 var net = Scenes.Build();
 new GameObject().AddComponent<CustomNetworkManager>();
 net.StartHost();

@@ -8,13 +8,13 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // The stand-ins' scene and server are static: each test starts from a clean one.
-public class JobTests
+public class GameTests
 {
     private readonly StringWriter log = new();
     private readonly CustomNetworkManager net;
     private NetworkConnectionToClient host, client;
 
-    public JobTests()
+    public GameTests()
     {
         if (CustomNetworkManager.Instance) Object.Destroy(CustomNetworkManager.Instance.gameObject);
         NetworkServer.active = false;
